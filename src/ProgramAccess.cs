@@ -63,8 +63,8 @@ namespace ProgramAccess
         {
             try
             {
-                // Delta is sent to the server, so the retry below may apply updates that the first
-                // attempt already delivered before the connection dropped.
+                // Delta is sent to the server, so a timeout, which may come after the server has
+                // already applied it, is not retried below.
                 object resp = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // COM callers get DBNull instead of a null reference, which maps to a VARIANT Null
                 // rather than Empty.
@@ -80,11 +80,9 @@ namespace ProgramAccess
                 object resp = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return resp == null ? DBNull.Value : resp;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-                object resp = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return resp == null ? DBNull.Value : resp;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -540,14 +538,10 @@ namespace ProgramAccess
                 pDataOUT = p_data_out;
                 return retorno;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-                object[] pData = (object[])pDataIN;
-                object[] p_data_out;
-                int retorno = com.EjecutarSQL(pData, out p_data_out, out pStError);
-                pDataOUT = p_data_out;
-                return retorno;
+                // The statement may have run on the server before the timeout, so it is not sent again.
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -557,12 +551,14 @@ namespace ProgramAccess
 
         /// <summary>
         /// The values are kept so InicializaServer can rebuild the channel after a lost connection.
-        /// Each call replaces the channel without closing the previous one.
+        /// Each call aborts the previous channel before replacing it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IProgramService>(valueA, valueB).Channel;
         }
 

@@ -149,12 +149,26 @@ namespace ProgramAccess.Tests
             int recsOut;
             Assert.Equal(new object[] { null, "", new object[] { "" } },
                 ((IAppServer)proxy).AS_GetRecords("Clientes", 1, out recsOut, 0, "", ref parameters, ref ownerData));
+        }
 
+        [Fact]
+        public void TimedOutWrites_AreNotSentAgain()
+        {
+            const string inactivity = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+            Login();
+            RestartServer();
+            object ownerData = null;
+            int errorCount;
+            Assert.EndsWith(inactivity, Assert.Throws<COMException>(() =>
+                proxy.AS_ApplyUpdates("Clientes", new object[] { 1 }, -1, out errorCount, ref ownerData)).Message);
+
+            proxy.Set_Appserver("localhost", port.ToString());
+            Login();
             RestartServer();
             object dataOut;
             string error;
-            Assert.Equal(0, proxy.EjecutarSQL(new object[] { "SELECT" }, out dataOut, out error));
-            Assert.Equal(new object[] { "SELECT" }, dataOut);
+            Assert.EndsWith(inactivity, Assert.Throws<COMException>(() =>
+                proxy.EjecutarSQL(new object[] { "UPDATE" }, out dataOut, out error)).Message);
         }
 
         [Fact]
@@ -164,10 +178,10 @@ namespace ProgramAccess.Tests
             string error;
             proxy.ProgramLogin(new object[] { "" }, out dataOut, out error);
             RestartServer();
-            object ownerData = null;
-            int errorCount;
+            object parameters = DBNull.Value, ownerData = null;
+            int recsOut;
             Assert.Equal("Usuario requerido", Assert.Throws<COMException>(() =>
-                proxy.AS_ApplyUpdates("Clientes", new object[] { 1 }, -1, out errorCount, ref ownerData)).Message);
+                ((IAppServer)proxy).AS_GetRecords("Clientes", 1, out recsOut, 0, "", ref parameters, ref ownerData)).Message);
         }
     }
 }
