@@ -15,7 +15,7 @@ namespace ProgramAccess
     [ComVisible(true)]
     public interface IAppServerProxy
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(Object p_data_in, out Object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -40,8 +40,8 @@ namespace ProgramAccess
         private Object g_data_in;
         private Object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         /// <summary>
         /// Inactivity message shown to COM clients when a call times out or the connection drops
         /// and no retry is attempted.
@@ -301,7 +301,7 @@ namespace ProgramAccess
         /// </summary>
         void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             int respuesta = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
             if (respuesta == 1)
             {
@@ -553,13 +553,13 @@ namespace ProgramAccess
         /// The values are kept so InicializaServer can rebuild the channel after a lost connection.
         /// Each call aborts the previous channel before replacing it.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IProgramService>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IProgramService>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
