@@ -441,7 +441,7 @@ namespace ProgramAccess
         {
             try
             {
-                object[] p_data_in = (object[])(pArrPrograma);
+                object[] p_data_in = (object[])pArrPrograma;
                 object[] p_data_out;
                 com.BuscarPathProgramaArreglo(p_data_in, pStParams, pStTipUsua, pStCodUsua, out p_data_out);
                 pDataOUT = p_data_out;
@@ -469,8 +469,7 @@ namespace ProgramAccess
             try
             {
                 object[] p_data_in = (object[])pDataIN;
-                int retorno = com.GenerarRMT(p_data_in);
-                return retorno;
+                return com.GenerarRMT(p_data_in);
             }
             catch (FaultException ex)
             {
